@@ -144,11 +144,11 @@ namespace RemoView1
           int LIMG, k, len;
           // カメラ画像送信を待つ
           System.Threading.Thread.Sleep(1000);
-          // Reads at most one frame; if fewer bytes have arrived, the rest of ser_image stays
-          // zero.
-          if (serialPort1.BytesToRead > serSize)
+          // Reads the 4 leading bytes and at most one frame; if fewer bytes have arrived, the
+          // rest of ser_image stays zero.
+          if (serialPort1.BytesToRead > serSize + 4)
           {
-              serialPort1.Read(ser_image, 0, serSize);
+              serialPort1.Read(ser_image, 0, serSize + 4);
           }
           else
           {
@@ -161,8 +161,7 @@ namespace RemoView1
           for (k = 0; k < serSize; k += 4)
           {
               // Samples start at offset 4, so the first four bytes received are not used as
-              // pixels; the last group reads up to index serSize+3, inside the 10000 bytes of
-              // slack.
+              // pixels; the last group reads up to index serSize+3, the last byte read.
               Y = ser_image[k + 4];
               V = ser_image[k + 1 + 4];
               U = ser_image[k + 2 + 4];
