@@ -137,7 +137,9 @@ namespace RemoView1
           int width = 160;
           int height = 56;
           Bitmap bmp = new Bitmap( width, height );
+          Image oldImage = myPictureBox.Image;
           myPictureBox.Image = bmp;
+          if (oldImage != null) oldImage.Dispose();
           Byte[] rgb_image = new Byte[width * height * 3 + 1000];
           Byte[] ser_image = new Byte[serSize + 10000];
           double R, G, B, Y, U, V;
