@@ -164,13 +164,13 @@ namespace RemoView1
           {
               // Samples start at offset 4, so the first four bytes received are not used as
               // pixels; the last group reads up to index serSize+3, the last byte read.
-              Y = ser_image[k + 4];
-              V = ser_image[k + 1 + 4];
-              U = ser_image[k + 2 + 4];
+              U = ser_image[k + 4];
+              Y = ser_image[k + 1 + 4];
+              V = ser_image[k + 2 + 4];
 
-              R = chkm(1.164 * (V - 16) + 1.596 * (U - 128));
-              G = chkm(1.164 * (V - 16) - 0.391 * (Y - 128) - 0.813 * (U - 128));
-              B = chkm(1.164 * (V - 16) + 2.018 * (Y - 128));
+              R = chkm(1.164 * (Y - 16) + 1.596 * (V - 128));
+              G = chkm(1.164 * (Y - 16) - 0.391 * (U - 128) - 0.813 * (V - 128));
+              B = chkm(1.164 * (Y - 16) + 2.018 * (U - 128));
 
               // Format24bppRgb stores bytes as B, G, R in memory.
               rgb_image[LIMG + 2] = (byte)R;
@@ -178,13 +178,13 @@ namespace RemoView1
               rgb_image[LIMG + 0] = (byte)B;
               LIMG += 3;
 
-              Y = ser_image[k + 4];
-              U = ser_image[k + 2 + 4];
-              V = ser_image[k + 3 + 4];
+              U = ser_image[k + 4];
+              V = ser_image[k + 2 + 4];
+              Y = ser_image[k + 3 + 4];
 
-              R = chkm(1.164 * (V - 16) + 1.596 * (U - 128));
-              G = chkm(1.164 * (V - 16) - 0.391 * (Y - 128) - 0.813 * (U - 128));
-              B = chkm(1.164 * (V - 16) + 2.018 * (Y - 128));
+              R = chkm(1.164 * (Y - 16) + 1.596 * (V - 128));
+              G = chkm(1.164 * (Y - 16) - 0.391 * (U - 128) - 0.813 * (V - 128));
+              B = chkm(1.164 * (Y - 16) + 2.018 * (U - 128));
 
               rgb_image[LIMG + 2] = (byte)R;
               rgb_image[LIMG + 1] = (byte)G;
